@@ -83,11 +83,11 @@ namespace LinkerClicker
                 }
                 catch (NullReferenceException)
                 {
-                    ni.ShowBalloonTip(10000, "Error", "invalid or missing URL in INI File.", ToolTipIcon.Error);
+                    mf.BeginInvoke((MethodInvoker)delegate { ni.ShowBalloonTip(10000, "Error", "invalid or missing URL in INI File.", ToolTipIcon.Error); });
                 }
                 catch (Exception ex)
                 {
-                    ni.ShowBalloonTip(10000, "Error", "An Error occured attempted to reauthenticate the Sharepoint Server:\n"+ex.Message, ToolTipIcon.Error);
+                    mf.BeginInvoke((MethodInvoker)delegate { ni.ShowBalloonTip(10000, "Error", "An Error occured attempted to reauthenticate the Sharepoint Server:\n"+ex.Message, ToolTipIcon.Error); });
                 }
             }).Start();
         }
@@ -123,12 +123,14 @@ namespace LinkerClicker
                     throw new ArgumentOutOfRangeException();
             }
             string text = string.Format(format, loginName, ServerUri.ToString());
-            ni.ShowBalloonTip(10000, title, text, info);
+            mf.BeginInvoke((MethodInvoker)delegate { ni.ShowBalloonTip(10000, title, text, info); });
         }
 
         private static void Main(string[] args)
         {
             mf.Visible = false;
+            // The hidden form's handle lets the login threads show their balloons on this UI thread.
+            IntPtr mfhandle = mf.Handle;
             ni = new NotifyIcon();
             ni.Text = "Automatic Link Clicker";
             ni.Icon = Icon.FromHandle(SPAuth.lockicon.GetHicon());
@@ -151,6 +153,7 @@ namespace LinkerClicker
             t.Start();
             // Runs a message loop with no main form, keeping the tray icon and menu alive.
             Application.Run();
+            ni.Dispose();
         }
 
 
