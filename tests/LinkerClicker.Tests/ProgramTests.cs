@@ -30,8 +30,8 @@ namespace LinkerClicker.Tests
             ManualResetEvent initialized = new ManualResetEvent(false);
             Thread main = new Thread(() =>
             {
-                RuntimeHelpers.RunClassConstructor(Program.TypeHandle);
-                initialized.Set();
+                try { RuntimeHelpers.RunClassConstructor(Program.TypeHandle); }
+                finally { initialized.Set(); }
                 typeof(MessageForm).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
             });
             main.Start();
