@@ -45,15 +45,15 @@ namespace LinkerClicker.Tests
             Thread.Sleep(1000); // lets the timer's last login finish
             foreach (string[] outcome in new[]
             {
-                new[] { formsOff, "secret", "reauthentication as alice on " + formsOff + " failed; Server is not in Forms Authentication Mode." },
-                new[] { "", "secret", "invalid or missing URL in INI File." },
-                new[] { closed, "secret", "An Error occured attempted to reauthenticate the Sharepoint Server:\n" },
+                new[] { formsOff, "reauthentication as alice on " + formsOff + " failed; Server is not in Forms Authentication Mode." },
+                new[] { "", "invalid or missing URL in INI File." },
+                new[] { closed, "An Error occured attempted to reauthenticate the Sharepoint Server:\n" },
             })
             {
-                WriteSettings(outcome[0], outcome[1]);
+                WriteSettings(outcome[0], "secret");
                 Reload();
                 OnUIThread(() => Click("Reauth Now"));
-                WaitForBalloon(outcome[2]);
+                WaitForBalloon(outcome[1]);
             }
             bool trayIconDisposed = false;
             Field<NotifyIcon>("ni").Disposed += delegate { trayIconDisposed = true; };
