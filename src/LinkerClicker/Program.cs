@@ -56,12 +56,12 @@ namespace LinkerClicker
                 tmr.Dispose();
                 tmr = null;
             }
-            // A zero due time fires the first login at once, then every AuthDelay on a pool
+            // The call below logs in at once; the timer logs in again every AuthDelay on a pool
             // thread.
             tmr = new System.Threading.Timer(
                 TimerCall,
                 null,
-                TimeSpan.Zero,
+                AuthDelay,
                 AuthDelay);
 
             TimerCall(null);
@@ -153,6 +153,7 @@ namespace LinkerClicker
             t.Start();
             // Runs a message loop with no main form, keeping the tray icon and menu alive.
             Application.Run();
+            tmr.Dispose();
             ni.Dispose();
         }
 
