@@ -38,7 +38,7 @@ namespace SharePointServer
                 Console.WriteLine(username + " " + code);
                 XElement answer = new XElement(soap + "Envelope", new XElement(soap + "Body",
                     new XElement(service + "LoginResponse", new XElement(service + "LoginResult",
-                        new XElement(service + "ErrorCode", code), code == "NoError" ? new XElement(service + "CookieName", "FedAuth") : null))));
+                        new XElement(service + "ErrorCode", code)))));
                 byte[] body = Encoding.UTF8.GetBytes(answer.ToString());
                 context.Response.ContentType = "text/xml; charset=utf-8";
                 context.Response.OutputStream.Write(body, 0, body.Length);
