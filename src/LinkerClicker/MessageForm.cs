@@ -8,7 +8,7 @@ namespace LinkerClicker
 	/// </summary>
 	public class MessageForm : Form
 	{
-		private IContainer components = (IContainer)null;
+		private IContainer components = null;
 
 		public MessageForm()
 		{
@@ -24,7 +24,7 @@ namespace LinkerClicker
 
 		private void InitializeComponent()
 		{
-			this.components = (IContainer)new System.ComponentModel.Container();
+			this.components = new System.ComponentModel.Container();
 			this.AutoScaleMode = AutoScaleMode.Font;
 			this.Text = "MessageForm";
 		}

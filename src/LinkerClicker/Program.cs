@@ -25,7 +25,6 @@ namespace LinkerClicker
         private static string loginName;
         private static string loginpassword;
         private static FormsAuthenticationLoginInfo authinfo;
-        private static ThreadStart aa;
         private static System.Threading.Timer tmr = null;
 
         private static void reload()
@@ -44,7 +43,6 @@ namespace LinkerClicker
             authinfo = new FormsAuthenticationLoginInfo(loginName, loginpassword);
         }
 
-        private static ThreadStart ab;
 
 
         
