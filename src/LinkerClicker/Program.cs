@@ -94,25 +94,25 @@ namespace LinkerClicker
         {
             string format;
             string title;
-            ToolTipIcon info = ToolTipIcon.Info;
+            ToolTipIcon icon = ToolTipIcon.Info;
             // Any other error code throws here, and TimerCall's catch turns it into a generic
             // error balloon.
             switch (resultitem.ErrorCode)
             {
                 case LoginErrorCode.NoError:
-                    info = ToolTipIcon.Info;
+                    icon = ToolTipIcon.Info;
                     title = "Sharepoint reauthenticated.";
                     format = "reauthenticated as {0} on {1}.";
                     break;
 
                 case LoginErrorCode.NotInFormsAuthenticationMode:
-                    info = ToolTipIcon.Error;
+                    icon = ToolTipIcon.Error;
                     title = "reauthentication failure";
                     format = "reauthentication as {0} on {1} failed; Server is not in Forms Authentication Mode.";
                     break;
 
                 case LoginErrorCode.PasswordNotMatch:
-                    info = ToolTipIcon.Error;
+                    icon = ToolTipIcon.Error;
                     title = "reauthentication failure";
                     format = "reauthentication as {0} on {1} failed. Username or password mismatch";
                     break;
@@ -121,7 +121,7 @@ namespace LinkerClicker
                     throw new ArgumentOutOfRangeException();
             }
             string text = string.Format(format, loginName, ServerUri.ToString());
-            mf.BeginInvoke((MethodInvoker)delegate { ni.ShowBalloonTip(10000, title, text, info); });
+            mf.BeginInvoke((MethodInvoker)delegate { ni.ShowBalloonTip(10000, title, text, icon); });
         }
 
         private static void Main(string[] args)
